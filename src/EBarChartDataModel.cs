@@ -1,0 +1,12 @@
+namespace CalraVia.Foundation
+{
+    /// <summary>
+    /// Display mode deciding what a bar chart shows when filled.
+    /// </summary>
+    public enum EBarChartDataModel
+    {
+        Data,
+        Chart,
+        Memo
+    }
+}
