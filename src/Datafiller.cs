@@ -54,6 +54,7 @@ namespace CalraVia.Foundation
 		/// </summary>
 		static Datafiller()
 		{
+			Encoding.RegisterProvider(CodePagesEncodingProvider.Instance);
 			leftBrace="<%";
 			rightBrace="%>";
 		}
@@ -408,6 +409,8 @@ namespace CalraVia.Foundation
 					}
 					headString+="</tr>\r\n";
 				}
+				if (isHeaderVisible)
+					headString += "</Table>\r\n";
 
 				retString = sourceString.Replace(key,headString);
 				return retString;
@@ -688,8 +691,9 @@ namespace CalraVia.Foundation
 				{
 					for (int j=index;j<dataColumns.Count;j++)
 					{
-						// Every column reached here is expected to contain colSplit in its
-						// caption.
+						// A column whose caption lacks colSplit is not in the group and ends it.
+						if (dataColumns[j].Caption.IndexOf(colSplit)<0)
+							return i;
 						strTemp = dataColumns[j].Caption.Substring(0,dataColumns[j].Caption.IndexOf(colSplit));
 						if (strTemp.Equals(caption))
 							i++;
