@@ -40,10 +40,10 @@ namespace CalraVia.Foundation
             if (dataAssignments != null)
             {
                 // Linear scan; the first entry with an equal key wins, and a null Key argument
-                // never matches.
+                // never matches, nor does a null entry or an entry with a null key.
                 foreach (DataAssignment attr in dataAssignments)
                 {
-                    if (attr.Key.Equals(Key))
+                    if (Key != null && Key.Equals(attr?.Key))
                         return attr;
                 }
             }
@@ -74,7 +74,7 @@ namespace CalraVia.Foundation
             {
                 for (int i = 0; i < dataAssignments.Count; i++)
                 {
-                    if (((DataAssignment)dataAssignments[i]).Key.Equals(Key))
+                    if (Key != null && Key.Equals(((DataAssignment)dataAssignments[i])?.Key))
                     {
                         // Returning right after RemoveAt avoids skipping the shifted next entry;
                         // keys are unique, so one match suffices.
@@ -96,7 +96,7 @@ namespace CalraVia.Foundation
                 {
                     // Replaces the stored object itself at the same position, so order is kept;
                     // false when the key is absent.
-                    if (((DataAssignment)dataAssignments[i]).Key.Equals(obj.Key))
+                    if (obj.Key != null && obj.Key.Equals(((DataAssignment)dataAssignments[i])?.Key))
                     {
                         dataAssignments[i] = obj;
 
