@@ -148,8 +148,8 @@ namespace CalraVia.Foundation
 			// before replacing.
 			if (content!=null && dataAssignmentList != null)
 			{
-				foreach (DataAssignment ass in dataAssignmentList.DataAssignments)
-					content = content.Replace(ass.Key,ass.Value);
+				foreach (DataAssignment dataAssignment in dataAssignmentList.DataAssignments)
+					content = content.Replace(dataAssignment.Key,dataAssignment.Value);
 			}
 		}
 		/// <summary>
