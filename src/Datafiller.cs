@@ -358,7 +358,6 @@ namespace CalraVia.Foundation
 		{	
 			if (dataTable != null)
 			{
-				string retString = "";
 				string headString = "";
 				// 判定合并单元
 				int mergeRow;
@@ -412,8 +411,7 @@ namespace CalraVia.Foundation
 				if (isHeaderVisible)
 					headString += "</Table>\r\n";
 
-				retString = sourceString.Replace(key,headString);
-				return retString;
+				return sourceString.Replace(key,headString);
 			}
 			else
 				return sourceString;
@@ -430,7 +428,6 @@ namespace CalraVia.Foundation
 		{	
 			if (dataTable != null)
 			{
-				string retString = "";
 				string headString = "";
 				// 判定合并单元
 				int mergeRow;
@@ -481,8 +478,7 @@ namespace CalraVia.Foundation
 					headString += "</Table>\r\n";
 				headString += GetFileContent(footerFile);
 
-				retString = sourceString.Replace(key,headString);
-				return retString;
+				return sourceString.Replace(key,headString);
 			}
 			else
 				return sourceString;
@@ -778,7 +774,6 @@ namespace CalraVia.Foundation
 		{			
 			if (dataTable != null)
 			{
-				string retString = "";
 				string headString = "";
 				// 表头单元分割符
 				string colSplit;
@@ -932,8 +927,7 @@ namespace CalraVia.Foundation
 					headString += "</Table>\r\n";
 				headString += GetFileContent(footerFile);
 
-				retString = sourceString.Replace(key,headString);
-				return retString;
+				return sourceString.Replace(key,headString);
 			}
 			else
 				return sourceString;
