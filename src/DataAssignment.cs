@@ -1,5 +1,3 @@
-using CalraVia.Foundation;
-
 namespace CalraVia.Foundation
 {
     /// <summary>

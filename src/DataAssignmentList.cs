@@ -1,4 +1,3 @@
-using CalraVia.Foundation;
 using System;
 using System.Collections;
 
